@@ -330,5 +330,32 @@ namespace cyrovo
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupTextTools;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupSecurity;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupAddonInfo;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnToggleHighlight;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnZebraFormat;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnFormatBangGioCong;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTongHop;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnCopyNgayCongCongNhat;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTodayPayCycle;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnUdfToValues;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnCopyNgayCongCongNhan;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnMergeFlSc;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnRemoveDiacritics;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSeparateName;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnReadVnd;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSignatureBadge;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSignDocument;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnVerifySignature;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnInstallCert;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnAddonInfo;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnChangelog;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnInstallUdf;
+    }
+
+    partial class ThisRibbonCollection
+    {
+        internal Ribbon1 Ribbon1
+        {
+            get { return this.GetRibbon<Ribbon1>(); }
+        }
     }
 }
