@@ -62,10 +62,6 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Workbooks(Application app) { this.app = app; }
 
-        public int Count => open.Count;
-        public Workbook this[object index] =>
-            index is string name ? open.First(w => string.Equals(w.Name, name, StringComparison.OrdinalIgnoreCase)) : open[Convert.ToInt32(index) - 1];
-
         /// <summary>Opens an .xlsx/.xlsm file and makes it active; a file already open is returned as it is.</summary>
         public Workbook Open(string Filename, object UpdateLinks = null, object ReadOnly = null, object Notify = null, object AddToMru = null)
         {

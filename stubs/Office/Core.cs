@@ -25,8 +25,6 @@ namespace Microsoft.Office.Core
     {
         private readonly List<CustomXMLPart> parts = new List<CustomXMLPart>();
 
-        public int Count => parts.Count;
-
         public CustomXMLPart Add(string XML, object SchemaCollection = null)
         {
             var part = new CustomXMLPart(this, XML);

@@ -41,7 +41,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        /// <summary>xlColorIndexNone (-4142) for a cell with no fill; setting it removes the fill.</summary>
+        /// <summary>xlColorIndexNone (-4142) for a cell with no fill, else 1 (no palette is kept); setting -4142 removes the fill.</summary>
         public dynamic ColorIndex
         {
             get => NoFill ? (int)XlColorIndex.xlColorIndexNone : 1;

@@ -32,8 +32,7 @@ namespace Microsoft.Office.Interop.Excel
         private bool WholeRows => Left == 1 && Right == Worksheet.MaxColumns;
 
         public Worksheet Worksheet => Sheet;
-        public object Parent => Sheet;
-        public Application Application => Sheet.Application;
+        private Application Application => Sheet.Application;
         public int Row => Top;
         public int Column => Left;
         public Range Cells => new Range(Sheet, Top, Left, Bottom, Right);
@@ -106,18 +105,16 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>The formula ("=...") of a formula cell, else its value as text.</summary>
-        public object Formula
-        {
-            get => Read(cell => cell.HasFormula ? "=" + cell.FormulaA1 : Convert.ToString(ReadValue(cell), CultureInfo.InvariantCulture));
-            set => Write(value, (cell, v) => WriteValue(cell, v));
-        }
+        public object Formula =>
+            Read(cell => cell.HasFormula ? "=" + cell.FormulaA1 : Convert.ToString(ReadValue(cell), CultureInfo.InvariantCulture));
 
         /// <summary>True when every cell holds a formula, false when none does, null when mixed.</summary>
         public object HasFormula
         {
             get
             {
-                int formulas = Sheet.Inner.CellsUsed(c => c.HasFormula).Count(c => Contains(c));
+                if (RowCount == 1 && ColumnCount == 1) return Ws.Cell(Top, Left).HasFormula;
+                int formulas = Ws.CellsUsed(c => c.HasFormula).Count(Contains);
                 return formulas == 0 ? false : formulas == RowCount * ColumnCount ? (object)true : null;
             }
         }
@@ -327,8 +324,8 @@ namespace Microsoft.Office.Interop.Excel
         {
             Range source = Application.Clipboard;
             if (source == null) throw new InvalidOperationException("Nothing was copied.");
-            int lastRow = Math.Min(Math.Max(source.RowCount, RowCount), Sheet.UsedRange.Bottom);
-            for (int r = 0; r < Math.Min(lastRow, RowCount); r++)
+            int rows = Math.Min(Math.Min(source.RowCount, RowCount), Sheet.UsedRange.Bottom - Top + 1);
+            for (int r = 0; r < rows; r++)
                 for (int c = 0; c < source.ColumnCount; c++)
                     Ws.Cell(Top + r, Left + c).Style = source.Ws.Cell(source.Top + r, source.Left + c).Style;
             return true;

@@ -18,11 +18,6 @@ namespace Microsoft.Vbe.Interop
     {
         private readonly List<VBComponent> components = new List<VBComponent>();
 
-        public int Count => components.Count;
-
-        public VBComponent Item(object Index) =>
-            Index is string name ? components.First(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)) : components[Convert.ToInt32(Index) - 1];
-
         public VBComponent Add(vbext_ComponentType ComponentType)
         {
             int n = 1;

@@ -96,10 +96,9 @@ namespace Microsoft.Office.Interop.Excel
             book.Wrap(index is string name ? book.Inner.Worksheet(name) : book.Inner.Worksheet(Convert.ToInt32(index)));
 
         /// <summary>Adds a sheet after the given one (at the end without one) and makes it active.</summary>
-        public object Add(object Before = null, object After = null)
+        public object Add(object After = null)
         {
-            int position = After is Worksheet after ? after.Inner.Position + 1
-                : Before is Worksheet before ? before.Inner.Position : Count + 1;
+            int position = After is Worksheet after ? after.Inner.Position + 1 : Count + 1;
             int n = Count + 1;
             while (book.Inner.Worksheets.Contains("Sheet" + n)) n++;
             Worksheet sheet = book.Wrap(book.Inner.Worksheets.Add("Sheet" + n, position));

@@ -51,8 +51,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool ProtectScenarios => Inner.Protection.IsProtected;
         public Protection Protection => new Protection(Inner.Protection);
 
-        public void Protect(object Password = null, object AllowFormattingCells = null, object AllowFormattingColumns = null,
-            object AllowFormattingRows = null, object AllowInsertingRows = null, object AllowDeletingRows = null,
+        public void Protect(object Password = null, object AllowFormattingCells = null, object AllowFormattingRows = null, object AllowInsertingRows = null, object AllowDeletingRows = null,
             object AllowSorting = null, object AllowFiltering = null)
         {
             IXLSheetProtection protection = Inner.Protect(Password as string);
@@ -61,7 +60,6 @@ namespace Microsoft.Office.Interop.Excel
                 if (flag is bool allowed && allowed) protection.AllowElement(element);
             }
             Allow(AllowFormattingCells, XLSheetProtectionElements.FormatCells);
-            Allow(AllowFormattingColumns, XLSheetProtectionElements.FormatColumns);
             Allow(AllowFormattingRows, XLSheetProtectionElements.FormatRows);
             Allow(AllowInsertingRows, XLSheetProtectionElements.InsertRows);
             Allow(AllowDeletingRows, XLSheetProtectionElements.DeleteRows);

@@ -42,7 +42,7 @@ namespace cyrovo.Tests
 
                 Assert.StartsWith("Xác nhận sao chép:", s.Dialogs.Seen[0]);
                 Assert.Contains("Tổng số dòng đã sao chép: 3", s.Dialogs.Last);
-                var ws = (Microsoft.Office.Interop.Excel.Worksheet)s.Excel.Workbooks["tonghop.xlsx"].Worksheets["Chốt"];
+                var ws = (Microsoft.Office.Interop.Excel.Worksheet)s.Open(summary).Worksheets["Chốt"];
                 Assert.Equal("KỲ 1", ws.Cells[1, 20].Value2);
                 Assert.Equal(new object[] { "C01", "An", "NV01", "SX" }, new[] { ws.Cells[7, 2].Value2, ws.Cells[7, 3].Value2, ws.Cells[7, 4].Value2, ws.Cells[7, 9].Value2 });
                 Assert.Null(ws.Cells[7, 38].Value2);
@@ -93,7 +93,7 @@ namespace cyrovo.Tests
                 s.AddIn.CopyNgayCong_CongNhan();
 
                 Assert.Equal("Hoàn tất: Hoàn tất sao chép dữ liệu công nhân.\n\nNgày: 5\nTổng sheet: 2\nDòng mới: 3\nDòng cập nhật: 0", s.Dialogs.Last);
-                var dest = (Microsoft.Office.Interop.Excel.Worksheet)s.Excel.Workbooks["luong.xlsx"].Worksheets["Data"];
+                var dest = (Microsoft.Office.Interop.Excel.Worksheet)s.Open(target).Worksheets["Data"];
                 Assert.Equal("FL1", dest.Cells[300, 2].Value2);
                 Assert.Equal(new object[] { "V01", "MS01", "An", 8d }, new[] { dest.Cells[301, 2].Value2, dest.Cells[301, 3].Value2, dest.Cells[301, 8].Value2, dest.Cells[301, 47].Value2 });
                 Assert.Equal("MS02", dest.Cells[302, 3].Value2);
@@ -101,7 +101,7 @@ namespace cyrovo.Tests
                 Assert.Equal("MS03", dest.Cells[304, 3].Value2);
 
                 // The next day: a new worker joins FL1, whose group grows and pushes FL2's down.
-                var fl1Sheet = (Microsoft.Office.Interop.Excel.Worksheet)s.Excel.Workbooks["chot.xlsx"].Worksheets["FL1"];
+                var fl1Sheet = (Microsoft.Office.Interop.Excel.Worksheet)s.Open(source).Worksheets["FL1"];
                 fl1Sheet.Range["A2"].Value2 = new DateTime(2026, 3, 6).ToOADate();
                 fl1Sheet.Cells[10, 187].Value2 = 9;
                 fl1Sheet.Cells[13, 3].Value2 = "V04";
