@@ -45,7 +45,8 @@ internal static class Program
         }
         else
         {
-            Console.WriteLine($"{args[0]} is disabled: the add-in has expired.");
+            bool expired = ((cyrovo.ThisAddIn)host.AddIn).IsDisabled;
+            Console.WriteLine($"{args[0]} is disabled" + (expired ? ": the add-in has expired." : "."));
         }
 
         host.Shutdown();
