@@ -132,9 +132,7 @@ namespace Microsoft.Office.Interop.Excel
             this.ws = ws;
         }
 
-        private IXLConditionalFormat[] Items => ws.ConditionalFormats.Where(f => f.Ranges.Any(r =>
-            r.RangeAddress.FirstAddress.RowNumber <= range.Bottom && r.RangeAddress.LastAddress.RowNumber >= range.Top &&
-            r.RangeAddress.FirstAddress.ColumnNumber <= range.Right && r.RangeAddress.LastAddress.ColumnNumber >= range.Left)).ToArray();
+        private IXLConditionalFormat[] Items => ws.ConditionalFormats.Where(f => f.Ranges.Any(range.Overlaps)).ToArray();
 
         public int Count => Items.Length;
         public FormatCondition this[int index] => new FormatCondition(ws, Items[index - 1]);

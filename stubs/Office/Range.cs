@@ -308,7 +308,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        private bool Overlaps(IXLRange range) =>
+        internal bool Overlaps(IXLRange range) =>
             range.RangeAddress.FirstAddress.RowNumber <= Bottom && range.RangeAddress.LastAddress.RowNumber >= Top &&
             range.RangeAddress.FirstAddress.ColumnNumber <= Right && range.RangeAddress.LastAddress.ColumnNumber >= Left;
 
