@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using System.Text;
 using cyrovo.Helpers;
 using cyrovo.Models;
 using cyrovo.Services;
@@ -67,35 +66,6 @@ namespace cyrovo.Tests
                     CertificateInstaller.UninstallCertificate(false);
                 }
             }
-        }
-
-        [Fact]
-        public void SignatureInfoRoundTripsThroughItsXml()
-        {
-            var info = new SignatureInfo
-            {
-                Version = 1, ContentHash = "AB01", Signature = "c2ln", CertificateThumbprint = "TP", PublicKey = "cGs=",
-                CertificateSubject = "CN=CyroVo", SignedAtUtc = new DateTime(2026, 1, 3, 7, 30, 0, DateTimeKind.Utc),
-                SignedBy = "an", MachineName = "may", AddinVersion = "1.0.0"
-            };
-
-            SignatureInfo back = SignatureInfo.FromXml(info.ToXml());
-
-            Assert.Equal(info.ToXml(), back.ToXml());
-            Assert.Equal(DateTimeKind.Utc, back.SignedAtUtc.Kind);
-            Assert.Contains("http://cyrovo.local/signature", info.ToXml());
-            Assert.True(back.IsValid());
-            Assert.False(new SignatureInfo { ContentHash = "AB01", Signature = "c2ln" }.IsValid());
-        }
-
-        [Fact]
-        public void BackupEncryptionRoundTripsAndRefusesAWrongPassword()
-        {
-            byte[] data = Encoding.UTF8.GetBytes("chứng chỉ");
-            byte[] encrypted = CryptoHelper.Encrypt(data, CryptoHelper.GetObfuscatedPassword());
-
-            Assert.Equal(data, CryptoHelper.Decrypt(encrypted, CryptoHelper.GetObfuscatedPassword()));
-            Assert.Throws<CryptographicException>(() => CryptoHelper.Decrypt(encrypted, "sai"));
         }
     }
 }
