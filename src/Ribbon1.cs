@@ -160,9 +160,12 @@ namespace cyrovo
                             }
 
                             // Commas are stripped as grouping separators before parsing, so
-                            // "1,234,567" becomes 1234567. TryParse then applies the current
-                            // culture's rules.
-                            text = text.Replace(",", string.Empty).Trim();
+                            // "1,234,567" becomes 1234567, unless the comma is the current
+                            // culture's decimal separator ("1,5" in Vietnamese). TryParse then
+                            // applies the current culture's rules.
+                            if (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator != ",")
+                                text = text.Replace(",", string.Empty);
+                            text = text.Trim();
                             if (!decimal.TryParse(text, out amount))
                                 parsed = false;
                             break;

@@ -63,6 +63,8 @@ namespace cyrovo.Forms
             // DialogIcon.None yields a null image, but the 60-pixel icon column still takes up its
             // space.
             _iconBox.Image = GetIcon(icon);
+            // PictureBox does not dispose its image, so the bitmap made for it goes with the form.
+            Disposed += (s, e) => _iconBox.Image?.Dispose();
 
             // Buttons panel
             var buttonsPanel = new FlowLayoutPanel

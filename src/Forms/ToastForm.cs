@@ -96,6 +96,8 @@ namespace cyrovo.Forms
             container.Controls.Add(iconLabel, 0, 0);
             container.Controls.Add(messageLabel, 1, 0);
             this.Controls.Add(container);
+            // Labels do not dispose the fonts given to them.
+            this.Disposed += (s, e) => { iconLabel.Font.Dispose(); messageLabel.Font.Dispose(); };
 
             // Add click to dismiss
             container.Click += (s, e) => Close();

@@ -136,6 +136,19 @@ namespace cyrovo.Helpers
             }
         }
 
+        /// <summary>
+        /// The workbook of this file when the user already has it open, else null. A search that
+        /// opens files to read their type uses it as it is, and must not close it.
+        /// </summary>
+        public static Excel.Workbook FindOpenWorkbook(Excel.Application app, string path)
+        {
+            foreach (Excel.Workbook wb in app.Workbooks)
+            {
+                if (string.Equals(wb.FullName, path, StringComparison.OrdinalIgnoreCase)) return wb;
+            }
+            return null;
+        }
+
         public static string GetWorkbookExcelType(Excel.Workbook workbook)
         {
             if (workbook == null)
@@ -578,12 +591,13 @@ namespace cyrovo.Helpers
             {
                 Excel.Range rng = (Excel.Range)sheet.Rows[row];
                 object missing = System.Type.Missing;
-                // "*" with xlFormulas matches any cell that holds a value or formula. With no
-                // After, xlNext and xlPrevious wrap around from the range's first cell, giving the
+                // "*" with xlFormulas matches any cell that holds a value or formula. Find starts
+                // after the After cell: xlNext from the range's last cell wraps to its first one,
+                // and xlPrevious with no After wraps from the first cell to the last, giving the
                 // leftmost and rightmost used columns.
                 Excel.Range first = rng.Find(
                     What: "*",
-                    After: missing,
+                    After: rng.Cells[rng.Rows.Count, rng.Columns.Count],
                     LookIn: Excel.XlFindLookIn.xlFormulas,
                     LookAt: missing,
                     SearchOrder: Excel.XlSearchOrder.xlByColumns,
@@ -625,9 +639,10 @@ namespace cyrovo.Helpers
             {
                 Excel.Range all = sheet.Cells;
                 object missing = System.Type.Missing;
+                // Starting after the last cell, xlNext wraps to A1, so column A is searched first.
                 Excel.Range first = all.Find(
                     What: "*",
-                    After: missing,
+                    After: all.Cells[all.Rows.Count, all.Columns.Count],
                     LookIn: Excel.XlFindLookIn.xlFormulas,
                     LookAt: missing,
                     SearchOrder: Excel.XlSearchOrder.xlByColumns,

@@ -124,11 +124,10 @@ namespace cyrovo.Services
                 // 3) Fill theo cột A
                 try
                 {
-                    // Column A is seeded from row 1, which is the header cell until step 6
-                    // overwrites it. That means a blank row 2 inherits whatever text row 1 holds
-                    // at this point.
-                    string prev = NormalizeString(((Excel.Range)ws.Cells[1, 1]).Value2);
-                    for (int r = 2; r <= lastRow; r++)
+                    // Like column B, column A is seeded from row 2 and filled from row 3, so the
+                    // header text in row 1 never reaches a blank data cell.
+                    string prev = NormalizeString(((Excel.Range)ws.Cells[2, 1]).Value2);
+                    for (int r = 3; r <= lastRow; r++)
                     {
                         string v = NormalizeString(((Excel.Range)ws.Cells[r, 1]).Value2);
                         if (string.IsNullOrEmpty(v) && !string.IsNullOrEmpty(prev))
@@ -357,12 +356,9 @@ namespace cyrovo.Services
                 var prot = ws.Protection;
                 if (prot == null) return false;
 
-                // The flag is read by reflection on the Protection object and comes back false
-                // when the property is missing, null or not a bool.
-                var pi = prot.GetType().GetProperty(flag);
-                if (pi == null) return false;
-
-                var v = pi.GetValue(prot);
+                // The flag is read late-bound, which reaches the COM object's IDispatch too, and
+                // comes back false when the property is missing, null or not a bool.
+                var v = prot.GetType().InvokeMember(flag, System.Reflection.BindingFlags.GetProperty, null, prot, null);
                 if (v is bool)
                 {
                     bool b = (bool)v;

@@ -263,8 +263,10 @@ namespace cyrovo.Services
                                              .ToLowerInvariant()
                                              .Contains(expectedType.ToLowerInvariant());
 
-                        // open to check metadata robustly
-                        var wb = app.Workbooks.Open(f, UpdateLinks: 0, ReadOnly: false, Notify: false, AddToMru: false);
+                        // open to check metadata robustly; a workbook the user already has open is
+                        // used as it is and stays open
+                        var opened = ExcelMetadataHelper.FindOpenWorkbook(app, f);
+                        var wb = opened ?? app.Workbooks.Open(f, UpdateLinks: 0, ReadOnly: false, Notify: false, AddToMru: false);
                         string mt = ExcelMetadataHelper.GetWorkbookExcelType(wb);
                         // The file name is used only when the workbook carries no type metadata. A
                         // workbook tagged with a different type is rejected even if its name
@@ -275,7 +277,7 @@ namespace cyrovo.Services
                             return wb;
                         }
                         // close if will not use
-                        wb.Close(SaveChanges: false);
+                        if (opened == null) wb.Close(SaveChanges: false);
                     }
                     catch { } // ignore individual file errors
                 }
@@ -302,7 +304,8 @@ namespace cyrovo.Services
                     {
                         try
                         {
-                            var wb = app.Workbooks.Open(ofd.FileName, UpdateLinks: 0, ReadOnly: false, Notify: false, AddToMru: false);
+                            var opened = ExcelMetadataHelper.FindOpenWorkbook(app, ofd.FileName);
+                            var wb = opened ?? app.Workbooks.Open(ofd.FileName, UpdateLinks: 0, ReadOnly: false, Notify: false, AddToMru: false);
                             string mt = ExcelMetadataHelper.GetWorkbookExcelType(wb);
                             bool nameHint = Path.GetFileNameWithoutExtension(ofd.FileName).ToLowerInvariant().Contains(expectedType.ToLowerInvariant());
                             // This applies the same acceptance rule as the folder search: the
@@ -310,8 +313,8 @@ namespace cyrovo.Services
                             // missing.
                             if (string.Equals(mt, expectedType, StringComparison.OrdinalIgnoreCase) || (mt == null && nameHint))
                                 return wb;
-                            // not matching type: close and inform
-                            wb.Close(SaveChanges: false);
+                            // not matching type: close (unless the user had it open) and inform
+                            if (opened == null) wb.Close(SaveChanges: false);
                             UiHelper.ShowWarning($"File được chọn không đúng loại mong đợi ({expectedType}).", "Sai loại");
                         }
                         catch
@@ -368,7 +371,7 @@ namespace cyrovo.Services
                             var dt = DateTime.FromOADate(d);
                             day = dt.Day;
                         }
-                        else if (DateTime.TryParse(cell.ToString(), out DateTime dt2))
+                        else if (DateTime.TryParse(cell.ToString(), System.Globalization.CultureInfo.GetCultureInfo("vi-VN"), System.Globalization.DateTimeStyles.None, out DateTime dt2))
                         {
                             day = dt2.Day;
                         }
@@ -418,7 +421,7 @@ namespace cyrovo.Services
                         if (string.IsNullOrWhiteSpace(sc) || sc.Trim().Equals("#NA", StringComparison.OrdinalIgnoreCase) || sc.Trim().Equals("#N/A", StringComparison.OrdinalIgnoreCase))
                             isA3Header = true;
                     }
-                    else if (a3v is int ia3 && ia3 == 2042) { isA3Header = true; }
+                    else if (a3v is double da3 && da3 == 2042) { isA3Header = true; }
 
                     if (!isA3Header)
                     {
@@ -749,9 +752,10 @@ namespace cyrovo.Services
 
         private void WriteIfHas(Dictionary<string, object> dict, string key, Worksheet sheet, int row, int col)
         {
-            if (dict.TryGetValue(key, out object v))
+            // A null value is not written: an empty column D must not erase the ID that the row
+            // got from column C.
+            if (dict.TryGetValue(key, out object v) && v != null)
             {
-                // Null values are written too, which clears the target cell.
                 sheet.Cells[row, col].Value2 = v;
             }
         }

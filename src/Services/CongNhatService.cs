@@ -128,9 +128,9 @@ namespace cyrovo.Services
                 if (!ValidateTraditionalFilePair(dailyWorkbook, summaryWorkbook)) return;
                 ExecuteTraditionalCopy(dailyWorkbook, summaryWorkbook);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                UiHelper.ShowError("Lỗi khi tìm file cần thiết.\n\n" + expectedFileInfo, "Lỗi");
+                UiHelper.ShowError("Lỗi khi tìm file cần thiết.\n\n" + expectedFileInfo + "\n\n" + ex.Message, "Lỗi");
             }
         }
 
@@ -256,14 +256,16 @@ namespace cyrovo.Services
                     try
                     {
                         // Each candidate is opened for real to read its type stamp. A match stays
-                        // open and is returned; any other file is closed without saving.
-                        MSExcel.Workbook wb = application.Workbooks.Open(file, 0, false, Notify: false, AddToMru: false);
+                        // open and is returned; any other file is closed without saving, unless
+                        // the user already had it open.
+                        MSExcel.Workbook opened = ExcelMetadataHelper.FindOpenWorkbook(application, file);
+                        MSExcel.Workbook wb = opened ?? application.Workbooks.Open(file, 0, false, Notify: false, AddToMru: false);
                         string type = ExcelMetadataHelper.GetWorkbookExcelType(wb);
                         if (type == expectedType)
                         {
                             return wb;
                         }
-                        else
+                        else if (opened == null)
                         {
                             wb.Close(false);
                         }
@@ -426,7 +428,8 @@ namespace cyrovo.Services
                 ((MSExcel.Worksheet)summarySheet).Range["AL7", "BN700"].ClearContents();
 
                 // Reset colors
-                MSExcel.Range rng = ((MSExcel.Worksheet)summarySheet).Range["A7", "CV700"];
+                // Column DM (117) is the last one a separator row shades.
+                MSExcel.Range rng = ((MSExcel.Worksheet)summarySheet).Range["A7", "DM700"];
                 // -4142 is the Excel value for no fill. It removes the separator shading left by
                 // earlier runs.
                 rng.Interior.ColorIndex = -4142;
@@ -529,6 +532,15 @@ namespace cyrovo.Services
                 object[] workHoursData = new object[7];
                 object[] checkInTimes = new object[7];
 
+                // A night shift's overtime goes to the next day's day-shift column, which that
+                // day's own hours use too, so the hours written to one cell add up.
+                double[] written = new double[67];
+                void WriteHours(int column, double value)
+                {
+                    written[column] += value;
+                    summarySheet.Cells[summaryRow, column].Value2 = written[column];
+                }
+
                 for (int i = 0; i < 7; i++)
                 {
                     workHoursData[i] = dailySheet.Cells[dailyRow, workHoursColumns[i]].Value2;
@@ -555,7 +567,7 @@ namespace cyrovo.Services
                     if (hours <= 12)
                     {
                         int targetColumn = isNightShift ? (60 + i) : (42 + i);
-                        summarySheet.Cells[summaryRow, targetColumn].Value2 = hours;
+                        WriteHours(targetColumn, hours);
                     }
                     else
                     {
@@ -566,7 +578,7 @@ namespace cyrovo.Services
                         double overtime = hours - 12;
 
                         int firstShiftColumn = isNightShift ? (60 + i) : (42 + i);
-                        summarySheet.Cells[summaryRow, firstShiftColumn].Value2 = firstShift;
+                        WriteHours(firstShiftColumn, firstShift);
 
                         int overtimeColumn;
                         // Night overtime goes to the next day's day-shift column, and the last
@@ -584,7 +596,7 @@ namespace cyrovo.Services
                             // cell.
                             overtimeColumn = 60 + i;
                         }
-                        summarySheet.Cells[summaryRow, overtimeColumn].Value2 = overtime;
+                        WriteHours(overtimeColumn, overtime);
                     }
                 }
             }
@@ -702,7 +714,8 @@ namespace cyrovo.Services
                 {
                     try
                     {
-                        MSExcel.Workbook wb = application.Workbooks.Open(openFileDialog.FileName, 0, false, Notify: false, AddToMru: false);
+                        MSExcel.Workbook opened = ExcelMetadataHelper.FindOpenWorkbook(application, openFileDialog.FileName);
+                        MSExcel.Workbook wb = opened ?? application.Workbooks.Open(openFileDialog.FileName, 0, false, Notify: false, AddToMru: false);
                         string type = ExcelMetadataHelper.GetWorkbookExcelType(wb);
 
                         if (type == expectedType)
@@ -711,7 +724,7 @@ namespace cyrovo.Services
                         }
                         else
                         {
-                            wb.Close(false);
+                            if (opened == null) wb.Close(false);
                             UiHelper.ShowError(
                                 "File được chọn không đúng loại.\n\nVui lòng chọn file có đúng định dạng yêu cầu.",
                                 "Lỗi loại file");

@@ -127,7 +127,7 @@ namespace cyrovo.Services
                 X509Certificate2 cert = FindCertificateByThumbprint(signatureInfo.CertificateThumbprint);
                 if (cert == null && !string.IsNullOrEmpty(signatureInfo.PublicKey))
                 {
-                    // Certificate not in store, but we have public key - verify using public key directly
+                    // Certificate not in store: the one the signature carries counts only if this machine trusts it
                     return VerifyUsingPublicKey(signatureInfo);
                 }
                 else if (cert != null)
@@ -152,6 +152,8 @@ namespace cyrovo.Services
 
         /// <summary>
         /// Verifies signature using public key from signature (fallback when certificate not in store).
+        /// A certificate that does not chain to a root this machine trusts gives Invalid, since anyone
+        /// can re-sign a changed workbook with a certificate of their own.
         /// </summary>
         private SignatureStatus VerifyUsingPublicKey(SignatureInfo signatureInfo)
         {
@@ -160,6 +162,7 @@ namespace cyrovo.Services
                 // Load certificate from public key bytes
                 byte[] publicKeyBytes = Convert.FromBase64String(signatureInfo.PublicKey);
                 var cert = new X509Certificate2(publicKeyBytes);
+                if (!cert.Verify()) return SignatureStatus.Invalid;
 
                 // Verify signature
                 byte[] hashBytes = CryptoHelper.FromHexString(signatureInfo.ContentHash);
@@ -200,10 +203,13 @@ namespace cyrovo.Services
                 if (cert != null) return cert;
             }
 
+            // The newer certificate wins, so one re-created in CurrentUser beside an older
+            // LocalMachine one is used.
             var cert2 = FindCertificateBySubject(StoreLocation.LocalMachine);
-            if (cert2 == null)
+            var userCert = FindCertificateBySubject(StoreLocation.CurrentUser);
+            if (cert2 == null || (userCert != null && userCert.NotBefore > cert2.NotBefore))
             {
-                cert2 = FindCertificateBySubject(StoreLocation.CurrentUser);
+                cert2 = userCert;
             }
 
             if (cert2 != null)

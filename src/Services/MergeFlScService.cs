@@ -34,14 +34,14 @@ namespace cyrovo.Services
         }
 
         /// <summary>
-        /// Unmerges and unstyles the sheet-name markers in B:C of rows 8 to 800, the same rows that
-        /// MergeFLCToFLT clears in B8:AI800. It does this before the clear, so stale markers do not
-        /// carry their merge or highlight into the new layout.
+        /// Unmerges and unstyles the sheet-name markers in B:C of rows 8 to lastRow, the same rows
+        /// that MergeFLCToFLT clears in B:AI. It does this before the clear, so stale markers do not
+        /// carry their merge, highlight or size into the new layout.
         /// </summary>
-        public void ClearOldMarkers(Excel.Worksheet wsDest)
+        public void ClearOldMarkers(Excel.Worksheet wsDest, int lastRow = 800)
         {
             if (wsDest == null) return;
-            for (int r = 8; r <= 800; r++)
+            for (int r = 8; r <= lastRow; r++)
             {
                 try
                 {
@@ -59,6 +59,8 @@ namespace cyrovo.Services
                                 cell.Interior.ColorIndex = Excel.XlColorIndex.xlColorIndexNone;
                                 cell.Font.ColorIndex = Excel.XlColorIndex.xlColorIndexAutomatic;
                                 cell.Font.Bold = false;
+                                // Column D is neither marker nor data: its size is the sheet's own.
+                                cell.Font.Size = wsDest.Cells[r, 4].Font.Size;
                             }
                             catch { }
                         }
@@ -287,12 +289,21 @@ namespace cyrovo.Services
                     UiHelper.ShowWarning("Không tìm thấy sheet đích hoặc sheet nguồn", "Thiếu dữ liệu");
                     return;
                 }
-                // Markers are removed before the contents are cleared.
-                ClearOldMarkers(wsDest);
+                // Markers are removed before the contents are cleared, down to row 800 or to the
+                // last row an earlier, longer merge wrote.
+                int lastRow = 800;
+                try
+                {
+                    Excel.Range? lastWritten = wsDest.Range["B8", "AI" + wsDest.Rows.Count].Find(What: "*",
+                        LookIn: Excel.XlFindLookIn.xlFormulas, SearchOrder: Excel.XlSearchOrder.xlByRows, SearchDirection: Excel.XlSearchDirection.xlPrevious);
+                    if (lastWritten != null) lastRow = Math.Max(lastRow, lastWritten.Row);
+                }
+                catch { }
+                ClearOldMarkers(wsDest, lastRow);
                 try
                 {
                     ShowProgress("Đang xóa dữ liệu cũ...");
-                    wsDest.Range["B8", "AI800"].ClearContents();
+                    wsDest.Range["B8", "AI" + lastRow].ClearContents();
                 }
                 catch { }
                 int rowDest = 8, sheetCopied = 0, totalRows = 0;

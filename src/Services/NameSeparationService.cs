@@ -64,8 +64,9 @@ namespace cyrovo.Services
                 if (workingRange == null) return;
 
                 // Screen updates, events and recalculation are suspended for the bulk insert and
-                // write. The finally block turns them back on, with calculation set to automatic,
+                // write. The finally block turns them back on, with the user's calculation mode,
                 // even if processing throws.
+                XlCalculation originalCalculation = application.Calculation;
                 application.ScreenUpdating = false;
                 application.EnableEvents = false;
                 application.Calculation = Microsoft.Office.Interop.Excel.XlCalculation.xlCalculationManual;
@@ -79,7 +80,7 @@ namespace cyrovo.Services
                 }
                 finally
                 {
-                    application.Calculation = Microsoft.Office.Interop.Excel.XlCalculation.xlCalculationAutomatic;
+                    application.Calculation = originalCalculation;
                     application.EnableEvents = true;
                     application.ScreenUpdating = true;
                 }
@@ -138,6 +139,9 @@ namespace cyrovo.Services
                 return (0, 0, isFullColumnSelected);
             }
 
+            // A header row was counted above but is not a separated name.
+            if (DetectHeader(sourceData, startRow)) processedCells--;
+
             ApplyFormattingToNewColumns(worksheet, selectedColumn, startRow, totalRows);
 
             return (processedCells, skippedEmptyCells, isFullColumnSelected);
@@ -158,7 +162,8 @@ namespace cyrovo.Services
             {
                 object value = sourceData[i, 0];
                 // Null and whitespace-only cells count as skipped, and every other cell counts as
-                // processed. A header cell in the first row is included in the processed count.
+                // processed. A header cell in the first row is counted here and taken off by
+                // ProcessNameSeparation.
                 if (value != null && !string.IsNullOrWhiteSpace(value.ToString()))
                 {
                     processedCells++;
@@ -296,8 +301,10 @@ namespace cyrovo.Services
             if (startRow != 1 || sourceData.Length == 0 || sourceData[0, 0] == null)
                 return false;
 
+            // "họ" and "tên" count only as whole words, since a name such as "Lê Văn Thọ" holds "họ".
             string headerText = sourceData[0, 0].ToString().ToLower();
-            return headerText.Contains("họ") || headerText.Contains("tên") ||
+            string[] words = headerText.Split(' ');
+            return words.Contains("họ") || words.Contains("tên") ||
                    headerText.Contains("name") || headerText.Contains("full") ||
                    headerText.Contains("họ tên");
         }

@@ -117,10 +117,10 @@ namespace cyrovo.Services
                     string boPhan = boPhanObj?.ToString() ?? "";
                     string viPham = viPhamObj?.ToString() ?? "";
 
-                    // "#N/A" is the text a failed lookup leaves in the violation column. Such
-                    // rows, and rows with no violations, add nothing and create no entry for the
-                    // employee.
-                    if (string.IsNullOrWhiteSpace(viPham) || viPham == "#N/A")
+                    // "#N/A" is the text a failed lookup leaves in the violation column; Value2 gives
+                    // such an error as an Int32 error code. Such rows, and rows with no violations,
+                    // add nothing and create no entry for the employee.
+                    if (string.IsNullOrWhiteSpace(viPham) || viPham == "#N/A" || viPhamObj is int)
                         continue;
 
                     ViolationSummary parsed = ParseViolations(viPham);
@@ -269,7 +269,8 @@ namespace cyrovo.Services
                     sheet.AutoFilterMode = false;
                 }
                 // AutoFilter is applied through Select and Selection, which changes the user's
-                // selection and requires the sheet to be active.
+                // selection and requires the sheet to be active: on a rerun it may not be.
+                sheet.Activate();
                 sheet.Range["A1:G1"].Select();
                 sheet.Application.Selection.AutoFilter();
             }
@@ -386,16 +387,19 @@ namespace cyrovo.Services
         {
             foreach (string filePath in excelFiles)
             {
+                // Files are opened read-only and closed without saving, also when reading one
+                // fails. A file the user already has open, such as the monthly workbook itself,
+                // is read as it is and stays open.
+                Workbook opened = ExcelMetadataHelper.FindOpenWorkbook(application, filePath);
+                Workbook monthlyWorkbook = null;
                 try
                 {
-                    // Files are opened read-only and closed without saving. If an exception occurs
-                    // between Open and Close, the workbook stays open.
-                    Workbook monthlyWorkbook = application.Workbooks.Open(filePath, ReadOnly: true);
+                    monthlyWorkbook = opened ?? application.Workbooks.Open(filePath, ReadOnly: true);
                     string excelType = ExcelMetadataHelper.GetWorkbookExcelType(monthlyWorkbook);
 
                     if (excelType != "rvnm" && excelType != "rvvp")
                     {
-                        monthlyWorkbook.Close(false);
+                        if (opened == null) monthlyWorkbook.Close(false);
                         continue;
                     }
 
@@ -411,17 +415,18 @@ namespace cyrovo.Services
 
                     if (tongHopSheet == null)
                     {
-                        monthlyWorkbook.Close(false);
+                        if (opened == null) monthlyWorkbook.Close(false);
                         continue;
                     }
 
                     var targetSummary = excelType == "rvnm" ? summaryNM : summaryVP;
                     ReadMonthlySummaryData(tongHopSheet, targetSummary);
 
-                    monthlyWorkbook.Close(false);
+                    if (opened == null) monthlyWorkbook.Close(false);
                 }
                 catch (Exception ex)
                 {
+                    if (opened == null) try { monthlyWorkbook?.Close(false); } catch { }
                     // A failing file is reported and skipped, so the remaining files are still
                     // merged.
                     UiHelper.ShowWarning($"Lỗi khi xử lý file {Path.GetFileName(filePath)}: {ex.Message}", "Lỗi");

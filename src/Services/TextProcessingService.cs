@@ -155,6 +155,8 @@ namespace cyrovo.Services
             // run from 1 to the length inclusive.
             if (values != null)
             {
+                // Formula cells go back as their formulas, since the array is written whole.
+                object[,] formulas = range.Formula as object[,];
                 int rows = values.GetLength(0);
                 int cols = values.GetLength(1);
                 bool hasChanges = false;
@@ -165,6 +167,11 @@ namespace cyrovo.Services
                     for (int j = 1; j <= cols; j++)
                     {
                         var cellValue = values[i, j];
+                        if (formulas?[i, j] is string formula && formula.StartsWith("="))
+                        {
+                            values[i, j] = formula;
+                            continue;
+                        }
                         if (cellValue == null)
                             continue;
 
@@ -190,9 +197,8 @@ namespace cyrovo.Services
                 // Write entire array back at once (single Excel operation)
                 if (hasChanges)
                 {
-                    // Writing the array back replaces every cell in the range with its Value2, so
-                    // formulas in the selection come back as their last computed values, not as
-                    // formulas.
+                    // Writing the array back replaces every cell in the range: constants with their
+                    // Value2, formula cells with their formula text, which Excel enters as formulas.
                     range.Value2 = values;
                 }
             }
@@ -200,7 +206,7 @@ namespace cyrovo.Services
             {
                 // Single cell (not an array)
                 string value = rangeValue as string;
-                if (value != null)
+                if (value != null && !(range.HasFormula is true))
                 {
                     string newValue = RemoveDiacriticsFromTextFast(value);
                     if (!ReferenceEquals(newValue, value))

@@ -202,13 +202,13 @@ namespace cyrovo.Services
         {
             try
             {
+                // Late-bound reads reach a COM object's IDispatch, where GetProperty finds nothing;
+                // a missing property throws and gives null.
                 var type = obj.GetType();
-                var p1 = type.GetProperty(prop1);
-                var v1 = p1?.GetValue(obj);
+                var v1 = type.InvokeMember(prop1, System.Reflection.BindingFlags.GetProperty, null, obj, null);
                 if (v1 == null) return null;
                 var t1 = v1.GetType();
-                var p2 = t1.GetProperty(prop2);
-                return p2?.GetValue(v1);
+                return t1.InvokeMember(prop2, System.Reflection.BindingFlags.GetProperty, null, v1, null);
             }
             catch { return null; }
         }

@@ -189,10 +189,13 @@ namespace cyrovo.Tools
                         byte[] pfxData = cert.Export(X509ContentType.Pfx, GetCertificatePassword());
 
                         // Reimport với flags phù hợp
+                        // An administrator's certificate goes to LocalMachine, so its key goes to
+                        // the machine's key store, where the other users' processes find it.
                         return new X509Certificate2(
                             pfxData,
                             GetCertificatePassword(),
-                            X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                            X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet |
+                            (IsAdministrator() ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.UserKeySet));
                     }
                 }
             }
@@ -269,7 +272,8 @@ namespace cyrovo.Tools
                 var restoredCert = new X509Certificate2(
                     certData,
                     GetCertificatePassword(),
-                    X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                    X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet |
+                    (IsAdministrator() ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.UserKeySet));
 
                 // Cài lại vào store
                 bool installed = false;
@@ -353,9 +357,8 @@ namespace cyrovo.Tools
                 return;
             }
 
-            // Shows LocalMachine whenever a valid certificate is there, matching the lookup order
-            // of FindExistingCertificate.
-            string storeLocation = IsCertificateInStore(StoreLocation.LocalMachine) ? "LocalMachine" : "CurrentUser";
+            // Shows LocalMachine when the certificate FindExistingCertificate picked is the one there.
+            string storeLocation = FindInStore(StoreLocation.LocalMachine)?.Thumbprint == cert.Thumbprint ? "LocalMachine" : "CurrentUser";
 
             string info = $"THÔNG TIN CHỨNG CHỈ CỦA BẠN\n\n" +
                 $"Subject: {cert.Subject}\n\n" +
@@ -481,13 +484,15 @@ namespace cyrovo.Tools
         /// </summary>
         public static X509Certificate2 FindExistingCertificate()
         {
-            // Ưu tiên LocalMachine
+            // Ưu tiên LocalMachine, unless CurrentUser holds a newer one: a certificate re-created
+            // without elevation goes there while the old one stays in LocalMachine.
             X509Certificate2 cert = FindInStore(StoreLocation.LocalMachine);
-            if (cert != null)
+            X509Certificate2 userCert = FindInStore(StoreLocation.CurrentUser);
+            if (cert != null && (userCert == null || userCert.NotBefore <= cert.NotBefore))
                 return cert;
 
             // Fallback to CurrentUser
-            return FindInStore(StoreLocation.CurrentUser);
+            return userCert;
         }
 
         private static X509Certificate2 FindInStore(StoreLocation location)

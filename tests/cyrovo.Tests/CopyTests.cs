@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ClosedXML.Excel;
 using cyrovo.Helpers;
 using Xunit;
@@ -30,7 +31,7 @@ namespace cyrovo.Tests
                     // Weekday i: check-in in column 7 + 3i, hours in column 9 + 3i; column 28 marks a data row.
                     Put(t1, 4, (2, "C01"), (3, "An"), (4, "NV01"), (6, "SX"), (28, "x"),
                         (13, "07:00"), (15, 15), (16, 22.0 / 24), (18, 8), (25, "22:00"), (27, 14));
-                    Put(t1, 5, (2, "C02"), (3, "Bình"), (4, "NV02"), (6, "KT"), (28, "x"), (10, "13:59"), (12, 8));
+                    Put(t1, 5, (2, "C02"), (3, "Bình"), (4, "NV02"), (6, "KT"), (28, "x"), (7, "22:00"), (9, 14), (10, "13:59"), (12, 8));
                     Put(t1, 6, (2, "C09"), (3, "Sau dòng trống"));
                     var t2 = wb.AddWorksheet("T2");
                     Put(t2, 4, (2, "C03"), (3, "Chi"), (4, "NV03"), (6, "SX"), (28, "x"), (19, "14:00"), (21, 7));
@@ -53,7 +54,9 @@ namespace cyrovo.Tests
                 Assert.Equal(8d, ws.Cells[7, 63].Value2);
                 Assert.Equal(12d, ws.Cells[7, 66].Value2);
                 Assert.Equal(2d, ws.Cells[7, 42].Value2);
-                Assert.Equal(8d, ws.Cells[8, 43].Value2);
+                // Monday night's 2 h of overtime and Tuesday's 8 day hours share Tuesday's day column.
+                Assert.Equal(12d, ws.Cells[8, 60].Value2);
+                Assert.Equal(10d, ws.Cells[8, 43].Value2);
                 Assert.Equal("--- Kết thúc sheet T1 ---", ws.Cells[9, 2].Value2);
                 Assert.Equal("C03", ws.Cells[10, 2].Value2);
                 Assert.Equal(7d, ws.Cells[10, 64].Value2);
@@ -87,18 +90,21 @@ namespace cyrovo.Tests
                     var fl2 = wb.AddWorksheet("FL2");
                     Session.SheetType(fl2, "chotsl");
                     Put(fl2, 10, (3, "V03"), (4, "MS03"), (187, 6), (188, "Chi"));
+                    Put(fl2, 11, (3, "V05"), (187, 3));
                 });
                 s.Start(target, source);
 
                 s.AddIn.CopyNgayCong_CongNhan();
 
-                Assert.Equal("Hoàn tất: Hoàn tất sao chép dữ liệu công nhân.\n\nNgày: 5\nTổng sheet: 2\nDòng mới: 3\nDòng cập nhật: 0", s.Dialogs.Last);
+                Assert.Equal("Hoàn tất: Hoàn tất sao chép dữ liệu công nhân.\n\nNgày: 5\nTổng sheet: 2\nDòng mới: 4\nDòng cập nhật: 0", s.Dialogs.Last);
                 var dest = (Microsoft.Office.Interop.Excel.Worksheet)s.Open(target).Worksheets["Data"];
                 Assert.Equal("FL1", dest.Cells[300, 2].Value2);
                 Assert.Equal(new object[] { "V01", "MS01", "An", 8d }, new[] { dest.Cells[301, 2].Value2, dest.Cells[301, 3].Value2, dest.Cells[301, 8].Value2, dest.Cells[301, 47].Value2 });
                 Assert.Equal("MS02", dest.Cells[302, 3].Value2);
                 Assert.Equal("FL2", dest.Cells[303, 2].Value2);
                 Assert.Equal("MS03", dest.Cells[304, 3].Value2);
+                // No column D: the ID from column C stays.
+                Assert.Equal("V05", dest.Cells[305, 3].Value2);
 
                 // The next day: a new worker joins FL1, whose group grows and pushes FL2's down.
                 var fl1Sheet = (Microsoft.Office.Interop.Excel.Worksheet)s.Open(source).Worksheets["FL1"];
@@ -109,15 +115,27 @@ namespace cyrovo.Tests
                 fl1Sheet.Cells[13, 187].Value2 = 4;
                 s.AddIn.CopyNgayCong_CongNhan();
 
-                Assert.EndsWith("Ngày: 6\nTổng sheet: 2\nDòng mới: 1\nDòng cập nhật: 3", s.Dialogs.Last);
+                Assert.EndsWith("Ngày: 6\nTổng sheet: 2\nDòng mới: 1\nDòng cập nhật: 4", s.Dialogs.Last);
                 Assert.Equal(new object[] { 8d, 9d }, new[] { dest.Cells[301, 47].Value2, dest.Cells[301, 55].Value2 });
                 Assert.Equal(new object[] { "MS04", 4d }, new[] { dest.Cells[303, 3].Value2, dest.Cells[303, 55].Value2 });
                 Assert.Equal("FL2", dest.Cells[304, 2].Value2);
                 Assert.Equal(new object[] { "MS03", 6d, 6d }, new[] { dest.Cells[305, 3].Value2, dest.Cells[305, 47].Value2, dest.Cells[305, 55].Value2 });
+                Assert.Equal(new object[] { "V05", 3d, 3d }, new[] { dest.Cells[306, 3].Value2, dest.Cells[306, 47].Value2, dest.Cells[306, 55].Value2 });
 
                 s.Open(s.Build("ngay", "bangccn", wb => wb.AddWorksheet("A")));
                 s.AddIn.CopyNgayCong_CongNhan();
                 Assert.Equal("Thông báo: File hiện tại không thuộc module công nhân mới.", s.Dialogs.Last);
+
+                // No summary open or beside it: the folder search leaves a workbook the user has open there as it was.
+                string folder = System.IO.Path.Combine(s.Folder, "khac");
+                var other = s.Open(s.Build("ghichu", null, wb => wb.AddWorksheet("A"), folder));
+                ((Microsoft.Office.Interop.Excel.Worksheet)other.Worksheets["A"]).Cells[1, 1].Value2 = "chưa lưu";
+                s.Open(target).Close(false);
+                s.Open(s.Build("chot2", "csltl", wb => Session.SheetType(wb.AddWorksheet("FL1"), "chotsl"), folder));
+                s.AddIn.CopyNgayCong_CongNhan();
+                Assert.StartsWith("Thiếu file:", s.Dialogs.Last);
+                Assert.Contains(other, s.Excel.Workbooks.Cast<Microsoft.Office.Interop.Excel.Workbook>());
+                Assert.Equal("chưa lưu", ((Microsoft.Office.Interop.Excel.Worksheet)other.Worksheets["A"]).Cells[1, 1].Value2);
             }
         }
 
@@ -152,6 +170,7 @@ namespace cyrovo.Tests
                     var flt = wb.AddWorksheet("FLT");
                     Session.SheetType(flt, "FLT");
                     flt.Cell(20, 2).Value = "cũ";
+                    flt.Cell(805, 2).Value = "cũ, từ lần gộp dài hơn";
                     var fl1 = wb.AddWorksheet("FLC1");
                     Session.SheetType(fl1, "FLC");
                     Put(fl1, 9, (2, "NV01"), (3, "An"), (5, "SX"), (7, 3), (11, 4.5), (8, 1), (12, 2), (71, "a"), (80, "z"));
@@ -175,6 +194,7 @@ namespace cyrovo.Tests
                 Assert.Equal("FLC2", ws.Cells[11, 2].Value2);
                 Assert.Equal(new object[] { "NV03", 5d }, new[] { ws.Cells[12, 2].Value2, ws.Cells[12, 12].Value2 });
                 Assert.Null(ws.Cells[20, 2].Value2);
+                Assert.Null(ws.Cells[805, 2].Value2);
                 Assert.Equal(false, s.Excel.StatusBar);
 
                 s.Open(noTarget);

@@ -93,6 +93,11 @@ namespace cyrovo.Tests
                     new object[] { null, null, "Trần Thị Bình", null },
                 };
                 string locked = s.Build("locked", null, wb => Session.Rows(wb, "Data", export).Protect("x"));
+                export[1][0] = null;
+                export[3][0] = "SX";
+                string blankA2 = s.Build("blank-a2", null, wb => Session.Rows(wb, "Data", export));
+                export[1][0] = "SX";
+                export[3][0] = null;
                 s.Start(locked, s.Build("export", null, wb => Session.Rows(wb, "Data", export)));
                 var ws = s.Sheet("Data");
 
@@ -106,6 +111,12 @@ namespace cyrovo.Tests
                 Assert.True((bool)ws.Cells[1, 1].Font.Bold);
                 Assert.True(ws.AutoFilterMode);
                 Assert.Equal("dd/mm/yyyy", ws.Cells[2, 4].NumberFormat);
+
+                // A blank A2 stays blank: the header text is not filled down into the data.
+                s.Open(blankA2);
+                s.AddIn.FormatBangGioCong();
+                Assert.Null(s.Sheet("Data").Cells[2, 1].Value2);
+                Assert.Equal("SX", s.Sheet("Data").Cells[3, 1].Value2);
 
                 s.Open(locked);
                 s.AddIn.FormatBangGioCong();

@@ -55,6 +55,12 @@ namespace cyrovo.Tests
                     Assert.Equal("Chữ ký không hợp lệ", s.Ribbon.btnSignatureBadge.Label);
                     Assert.StartsWith("Xác thực chữ ký: Chữ ký số không hợp lệ!", s.Dialogs.Last);
 
+                    // Signed with a certificate this machine does not hold: the one the workbook carries is not trusted.
+                    s.Dialogs.YesNo.Enqueue(System.Windows.Forms.DialogResult.Yes);
+                    s.AddIn.SignActiveWorkbook();
+                    CertificateInstaller.UninstallCertificate(false);
+                    Assert.Equal(SignatureStatus.Invalid, s.AddIn.VerifyActiveWorkbookSignature(false));
+
                     s.Open(unsigned);
                     Assert.Equal(SignatureStatus.None, s.AddIn.VerifyActiveWorkbookSignature(true));
                     Assert.Equal("Chưa ký số", s.Ribbon.btnSignatureBadge.Label);

@@ -78,11 +78,12 @@ namespace cyrovo.Tests
                 s.Build("w3", "rvvp", summary(new object[] { "VP01", "Chi", "VP", 0, 1, 0, 1 }), weeks);
                 s.Build("w4", "bangccn", summary(new object[] { "XX", "Khác", "SX", 9, 9, 9, 18 }), weeks);
                 Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", weeks);
-                s.Start(s.Build("month", "rvth", wb => wb.AddWorksheet("Ghi chú")));
+                // The monthly workbook sits in the chosen folder too: it is read as it is and stays open.
+                s.Start(s.Build("month", "rvth", wb => wb.AddWorksheet("Ghi chú"), weeks));
 
                 s.AddIn.RunTongHop();
 
-                Assert.Equal("Thông báo: Đã tổng hợp xong vi phạm tháng từ 4 file!", s.Dialogs.Last);
+                Assert.Equal("Thông báo: Đã tổng hợp xong vi phạm tháng từ 5 file!", s.Dialogs.Last);
                 var nm = s.Sheet("Tổng hợp NM");
                 Assert.Equal(new object[] { "NV01", "An", "SX", 3d, 4d, 1d, 7d }, Row(nm, 2));
                 Assert.Equal(new object[] { "NV02", "Bình", "SX", 0d, 1d, 1d, 1d }, Row(nm, 3));

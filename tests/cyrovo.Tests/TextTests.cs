@@ -21,9 +21,9 @@ namespace cyrovo.Tests
             using (var s = new Session())
             {
                 string hidden = s.Build("an", null, wb => Session.Rows(wb, "DS", Names).Row(3).Hide());
-                s.Start(hidden, s.Build("ds", null, wb => Session.Rows(wb, "DS", Names)));
+                s.Start(hidden, s.Build("ds", null, wb => Session.Rows(wb, "DS", Names).Cell(2, 3).FormulaA1 = "LEN(A2)"));
                 var ws = s.Sheet("DS");
-                ws.Range["A2:B4"].Select();
+                ws.Range["A2:C4"].Select();
 
                 s.AddIn.RemoveVietnameseDiacritics();
 
@@ -33,6 +33,7 @@ namespace cyrovo.Tests
                 Assert.Equal("Ke toan", ws.Cells[3, 2].Value2);
                 Assert.Equal(42d, ws.Cells[4, 2].Value2);
                 Assert.Equal("Họ tên", ws.Cells[1, 1].Value2);
+                Assert.Equal("=LEN(A2)", ws.Cells[2, 3].Formula);
 
                 s.Open(hidden);
                 s.Sheet("DS").Range["A2:A4"].Select();
@@ -54,7 +55,7 @@ namespace cyrovo.Tests
 
                 s.AddIn.SeparateHoTen();
 
-                Assert.Equal("Thông báo: Đã tách họ và tên cho 4 ô.\nThêm 2 cột mới: 'Họ' và 'Tên'.", s.Dialogs.Last);
+                Assert.Equal("Thông báo: Đã tách họ và tên cho 3 ô.\nThêm 2 cột mới: 'Họ' và 'Tên'.", s.Dialogs.Last);
                 Assert.Equal(new object[] { "Họ", "Tên", "Phòng" }, new[] { ws.Cells[1, 2].Value2, ws.Cells[1, 3].Value2, ws.Cells[1, 4].Value2 });
                 Assert.Equal(new object[] { "Nguyễn Văn", "An" }, new[] { ws.Cells[2, 2].Value2, ws.Cells[2, 3].Value2 });
                 Assert.Equal(new object[] { "Trần Thị Bích", "Đào" }, new[] { ws.Cells[3, 2].Value2, ws.Cells[3, 3].Value2 });
