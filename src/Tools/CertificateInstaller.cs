@@ -195,7 +195,7 @@ namespace cyrovo.Tools
                             pfxData,
                             GetCertificatePassword(),
                             X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet |
-                            (IsAdministrator() ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.UserKeySet));
+                            (IsAdministrator() ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.DefaultKeySet));
                     }
                 }
             }
@@ -273,7 +273,7 @@ namespace cyrovo.Tools
                     certData,
                     GetCertificatePassword(),
                     X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet |
-                    (IsAdministrator() ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.UserKeySet));
+                    (IsAdministrator() ? X509KeyStorageFlags.MachineKeySet : X509KeyStorageFlags.DefaultKeySet));
 
                 // Cài lại vào store
                 bool installed = false;
