@@ -524,11 +524,6 @@ namespace cyrovo.Tools
             return null;
         }
 
-        private static bool IsCertificateInStore(StoreLocation location)
-        {
-            return FindInStore(location) != null;
-        }
-
         /// <summary>
         /// Kiểm tra quyền Administrator
         /// </summary>
