@@ -104,10 +104,10 @@ namespace cyrovo.Services
                     // Columns are fixed by the daily sheet layout: B employee number, C name, E
                     // department, N violation text. A column shift here silently misattributes
                     // data.
-                    object danhSoObj = ((dynamic)sheet).Cells[row, 2].Value2;
-                    object hoTenObj = ((dynamic)sheet).Cells[row, 3].Value2;
-                    object boPhanObj = ((dynamic)sheet).Cells[row, 5].Value2;
-                    object viPhamObj = ((dynamic)sheet).Cells[row, 14].Value2;
+                    object danhSoObj = sheet.Cells[row, 2].Value2;
+                    object hoTenObj = sheet.Cells[row, 3].Value2;
+                    object boPhanObj = sheet.Cells[row, 5].Value2;
+                    object viPhamObj = sheet.Cells[row, 14].Value2;
 
                     string danhSo = danhSoObj?.ToString();
                     if (string.IsNullOrWhiteSpace(danhSo))
@@ -391,20 +391,20 @@ namespace cyrovo.Services
                 // fails. A file the user already has open, such as the monthly workbook itself,
                 // is read as it is and stays open.
                 Workbook opened = ExcelMetadataHelper.FindOpenWorkbook(application, filePath);
-                Workbook monthlyWorkbook = null;
+                Workbook weeklyWorkbook = null;
                 try
                 {
-                    monthlyWorkbook = opened ?? application.Workbooks.Open(filePath, ReadOnly: true);
-                    string excelType = ExcelMetadataHelper.GetWorkbookExcelType(monthlyWorkbook);
+                    weeklyWorkbook = opened ?? application.Workbooks.Open(filePath, ReadOnly: true);
+                    string excelType = ExcelMetadataHelper.GetWorkbookExcelType(weeklyWorkbook);
 
                     if (excelType != "rvnm" && excelType != "rvvp")
                     {
-                        if (opened == null) monthlyWorkbook.Close(false);
+                        if (opened == null) weeklyWorkbook.Close(false);
                         continue;
                     }
 
                     Worksheet tongHopSheet = null;
-                    foreach (Worksheet sheet in monthlyWorkbook.Worksheets)
+                    foreach (Worksheet sheet in weeklyWorkbook.Worksheets)
                     {
                         if (sheet.Name.Trim().ToLower() == "tổng hợp")
                         {
@@ -415,18 +415,18 @@ namespace cyrovo.Services
 
                     if (tongHopSheet == null)
                     {
-                        if (opened == null) monthlyWorkbook.Close(false);
+                        if (opened == null) weeklyWorkbook.Close(false);
                         continue;
                     }
 
                     var targetSummary = excelType == "rvnm" ? summaryNM : summaryVP;
                     ReadMonthlySummaryData(tongHopSheet, targetSummary);
 
-                    if (opened == null) monthlyWorkbook.Close(false);
+                    if (opened == null) weeklyWorkbook.Close(false);
                 }
                 catch (Exception ex)
                 {
-                    if (opened == null) try { monthlyWorkbook?.Close(false); } catch { }
+                    if (opened == null) try { weeklyWorkbook?.Close(false); } catch { }
                     // A failing file is reported and skipped, so the remaining files are still
                     // merged.
                     UiHelper.ShowWarning($"Lỗi khi xử lý file {Path.GetFileName(filePath)}: {ex.Message}", "Lỗi");
@@ -447,12 +447,12 @@ namespace cyrovo.Services
             // counts.
             for (int r = 2; r <= rowCount; r++)
             {
-                object danhSoObj = ((dynamic)tongHopSheet).Cells[r, 1].Value2;
-                object hoTenObj = ((dynamic)tongHopSheet).Cells[r, 2].Value2;
-                object boPhanObj = ((dynamic)tongHopSheet).Cells[r, 3].Value2;
-                object khongChamObj = ((dynamic)tongHopSheet).Cells[r, 4].Value2;
-                object treSomObj = ((dynamic)tongHopSheet).Cells[r, 5].Value2;
-                object vangObj = ((dynamic)tongHopSheet).Cells[r, 6].Value2;
+                object danhSoObj = tongHopSheet.Cells[r, 1].Value2;
+                object hoTenObj = tongHopSheet.Cells[r, 2].Value2;
+                object boPhanObj = tongHopSheet.Cells[r, 3].Value2;
+                object khongChamObj = tongHopSheet.Cells[r, 4].Value2;
+                object treSomObj = tongHopSheet.Cells[r, 5].Value2;
+                object vangObj = tongHopSheet.Cells[r, 6].Value2;
 
                 string danhSo = danhSoObj?.ToString();
                 if (string.IsNullOrWhiteSpace(danhSo))
