@@ -337,34 +337,34 @@ namespace cyrovo.Services
                 // Cell Y1 may hold a real date, an OLE Automation serial number or date text. All
                 // three give the date used for the pay-cycle label in T1. Any failure here leaves
                 // T1 unchanged and does not stop the copy.
-                object azValue = summarySheet.Cells[1, 25].Value2; // Column Y = 25
-                DateTime azDate = DateTime.MinValue;
+                object y1Value = summarySheet.Cells[1, 25].Value2; // Column Y = 25
+                DateTime y1Date = DateTime.MinValue;
                 bool hasDate = false;
 
-                if (azValue is DateTime)
+                if (y1Value is DateTime dateValue)
                 {
-                    azDate = ((DateTime)azValue).Date;
+                    y1Date = dateValue.Date;
                     hasDate = true;
                 }
-                else if (azValue is double)
+                else if (y1Value is double serial)
                 {
-                    azDate = DateTime.FromOADate((double)azValue).Date;
+                    y1Date = DateTime.FromOADate(serial).Date;
                     hasDate = true;
                 }
-                else if (azValue != null)
+                else if (y1Value != null)
                 {
                     // Try parse string
-                    string azStr = azValue.ToString();
-                    if (DateTime.TryParse(azStr, out DateTime parsedAz))
+                    string y1Text = y1Value.ToString();
+                    if (DateTime.TryParse(y1Text, out DateTime parsedY1))
                     {
-                        azDate = parsedAz.Date;
+                        y1Date = parsedY1.Date;
                         hasDate = true;
                     }
                 }
 
                 if (hasDate)
                 {
-                    int payCycle = ExcelMetadataHelper.GetPayCycle(azDate);
+                    int payCycle = ExcelMetadataHelper.GetPayCycle(y1Date);
                     summarySheet.Cells[1, 20].Value2 = $"KỲ {payCycle}";
                 }
             }
@@ -372,7 +372,7 @@ namespace cyrovo.Services
 
             // Output starts at the summary's first data row, and each sheet continues where the
             // previous one ended.
-            int dailyRow = SUMMARY_START_ROW;
+            int summaryRow = SUMMARY_START_ROW;
             int totalCopiedRows = 0;
 
             // Start performance optimization
@@ -381,7 +381,7 @@ namespace cyrovo.Services
             // This records whether calculation was automatic at the start. The finally block
             // switches back to automatic only in that case, and it restores screen updating in
             // every case.
-            bool calcManualACtive = app.Calculation == MSExcel.XlCalculation.xlCalculationAutomatic;
+            bool automaticCalc = app.Calculation == MSExcel.XlCalculation.xlCalculationAutomatic;
 
             try
             {
@@ -394,23 +394,23 @@ namespace cyrovo.Services
 
                 foreach (MSExcel.Worksheet dailySheet in dailyWorkbook.Worksheets)
                 {
-                    int rowsFromThisSheet = ProcessDailySheet(dailySheet, summarySheet, dailyRow);
-                    dailyRow += rowsFromThisSheet;
+                    int rowsFromThisSheet = ProcessDailySheet(dailySheet, summarySheet, summaryRow);
+                    summaryRow += rowsFromThisSheet;
                     totalCopiedRows += rowsFromThisSheet;
 
                     // A separator row follows each sheet that produced rows. It takes a summary
                     // row but is not counted in the total reported to the user.
                     if (rowsFromThisSheet > 0)
                     {
-                        AddSeparatorRowOptimized(summarySheet, dailyRow, dailySheet.Name);
-                        dailyRow++;
+                        AddSeparatorRowOptimized(summarySheet, summaryRow, dailySheet.Name);
+                        summaryRow++;
                     }
                 }
             }
             finally
             {
                 app.ScreenUpdating = screenUpdatingOriginal;
-                if (calcManualACtive) app.Calculation = MSExcel.XlCalculation.xlCalculationAutomatic;
+                if (automaticCalc) app.Calculation = MSExcel.XlCalculation.xlCalculationAutomatic;
             }
 
             return totalCopiedRows;
@@ -423,16 +423,15 @@ namespace cyrovo.Services
             // not cleared.
             try
             {
-                ((MSExcel.Worksheet)summarySheet).Range["B7", "D700"].ClearContents();
-                ((MSExcel.Worksheet)summarySheet).Range["I7", "I700"].ClearContents();
-                ((MSExcel.Worksheet)summarySheet).Range["AL7", "BN700"].ClearContents();
+                summarySheet.Range["B7", "D700"].ClearContents();
+                summarySheet.Range["I7", "I700"].ClearContents();
+                summarySheet.Range["AL7", "BN700"].ClearContents();
 
                 // Reset colors
                 // Column DM (117) is the last one a separator row shades.
-                MSExcel.Range rng = ((MSExcel.Worksheet)summarySheet).Range["A7", "DM700"];
-                // -4142 is the Excel value for no fill. It removes the separator shading left by
-                // earlier runs.
-                rng.Interior.ColorIndex = -4142;
+                MSExcel.Range rng = summarySheet.Range["A7", "DM700"];
+                // No fill removes the separator shading left by earlier runs.
+                rng.Interior.ColorIndex = MSExcel.XlColorIndex.xlColorIndexNone;
                 rng.Font.Bold = false;
             }
             catch {}
@@ -614,13 +613,13 @@ namespace cyrovo.Services
             try
             {
                 DateTime timeValue;
-                if (checkInTime is DateTime)
+                if (checkInTime is DateTime checkInDate)
                 {
-                    timeValue = (DateTime)checkInTime;
+                    timeValue = checkInDate;
                 }
-                else if (checkInTime is double)
+                else if (checkInTime is double serial)
                 {
-                    timeValue = DateTime.FromOADate((double)checkInTime);
+                    timeValue = DateTime.FromOADate(serial);
                 }
                 else
                 {
@@ -693,7 +692,7 @@ namespace cyrovo.Services
                 separatorCell.Value2 = $"--- Kết thúc sheet {sheetName} ---";
 
                 // The separator is shaded from column 1 to column 117.
-                MSExcel.Range rng = ((MSExcel.Worksheet)summarySheet).Range[summarySheet.Cells[row, 1], summarySheet.Cells[row, 117]];
+                MSExcel.Range rng = summarySheet.Range[summarySheet.Cells[row, 1], summarySheet.Cells[row, 117]];
                 rng.Interior.Color = 9498960;
                 rng.Font.Bold = true;
             }
