@@ -411,28 +411,28 @@ namespace cyrovo.Services
                     object geV = sheet.Cells[row, 187].Value2; // GE
                     if (geV == null || (geV is string sGe && string.IsNullOrWhiteSpace(sGe))) break;
 
-                    object a3v = sheet.Cells[row, 3].Value2; // C
-                    bool isA3Header = false;
+                    object cVal = sheet.Cells[row, 3].Value2; // C
+                    bool isNonWorkerRow = false;
                     // Rows whose C column is empty, #NA/#N/A text, or the value 2042 are skipped
                     // as non-worker rows. They still do not end the loop.
-                    if (a3v == null) isA3Header = true;
-                    else if (a3v is string sc)
+                    if (cVal == null) isNonWorkerRow = true;
+                    else if (cVal is string sc)
                     {
                         if (string.IsNullOrWhiteSpace(sc) || sc.Trim().Equals("#NA", StringComparison.OrdinalIgnoreCase) || sc.Trim().Equals("#N/A", StringComparison.OrdinalIgnoreCase))
-                            isA3Header = true;
+                            isNonWorkerRow = true;
                     }
-                    else if (a3v is double da3 && da3 == 2042) { isA3Header = true; }
+                    else if (cVal is double cNum && cNum == 2042) { isNonWorkerRow = true; }
 
-                    if (!isA3Header)
+                    if (!isNonWorkerRow)
                     {
                         // "ma_so" prefers column D and falls back to C. The raw C, D, GF (column
                         // 188) and GE values are kept for writing.
-                        object a4v = sheet.Cells[row, 4].Value2;
+                        object dVal = sheet.Cells[row, 4].Value2;
                         var dict = new Dictionary<string, object>
                         {
-                            ["ma_so"] = a4v ?? a3v,
-                            ["colC"] = a3v,
-                            ["colD"] = a4v,
+                            ["ma_so"] = dVal ?? cVal,
+                            ["colC"] = cVal,
+                            ["colD"] = dVal,
                             ["colGF"] = sheet.Cells[row, 188].Value2,
                             ["colGE"] = geV
                         };
@@ -560,7 +560,7 @@ namespace cyrovo.Services
             // Tô màu và bold marker (A đến MARKER_LAST_COL)
             try
             {
-                Range markerRange = (Range)ws.Range[ws.Cells[emptyRow, 1], ws.Cells[emptyRow, MARKER_LAST_COL]];
+                Range markerRange = ws.Range[ws.Cells[emptyRow, 1], ws.Cells[emptyRow, MARKER_LAST_COL]];
                 markerRange.Interior.Color = GROUP_MARKER_COLOR;
                 markerRange.Font.Bold = true;
             }
@@ -660,7 +660,7 @@ namespace cyrovo.Services
                 {
                     // The new row sits right under a possibly coloured row. Its fill and bold are
                     // cleared so it is not later read as a marker.
-                    Range markerRange = (Range)sheet.Range[sheet.Cells[insertAt, 1], sheet.Cells[insertAt, MARKER_LAST_COL]];
+                    Range markerRange = sheet.Range[sheet.Cells[insertAt, 1], sheet.Cells[insertAt, MARKER_LAST_COL]];
                     markerRange.Interior.ColorIndex = XlColorIndex.xlColorIndexNone;
                     markerRange.Font.Bold = false;
                 }
