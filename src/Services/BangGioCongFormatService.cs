@@ -81,8 +81,8 @@ namespace cyrovo.Services
                     // Value2 comes back as one 2-D array, so the whole block moves up one row in a
                     // single COM call. Only columns C..J (3..10) move, while A and B stay put.
                     // With lastRow = 10, C4:J10 lands in C3:J9.
-                    var srcRange = (Excel.Range)ws.Range[ws.Cells[4, 3], ws.Cells[lastRow, 10]];
-                    var tgtRange = (Excel.Range)ws.Range[ws.Cells[3, 3], ws.Cells[lastRow - 1, 10]];
+                    var srcRange = ws.Range[ws.Cells[4, 3], ws.Cells[lastRow, 10]];
+                    var tgtRange = ws.Range[ws.Cells[3, 3], ws.Cells[lastRow - 1, 10]];
                     
                     // Copy giá trị
                     object values = null;
@@ -208,7 +208,7 @@ namespace cyrovo.Services
                     lastCol = GetLastCol(ws);
                     // The header width follows the current used width, so extra columns beyond J
                     // still get the header style.
-                    var rHeader = (Excel.Range)ws.Range[ws.Cells[1, 1], ws.Cells[1, lastCol]];
+                    var rHeader = ws.Range[ws.Cells[1, 1], ws.Cells[1, lastCol]];
                     try
                     {
                         rHeader.Font.Bold = true;
@@ -228,7 +228,7 @@ namespace cyrovo.Services
                         // Any existing filter is removed first. If applying it to the full data
                         // block fails, a header-only range is tried instead.
                         if (ws.AutoFilter != null) ws.AutoFilterMode = false;
-                        var rf = (Excel.Range)ws.Range[ws.Cells[1, 1], ws.Cells[lastRow, lastCol]];
+                        var rf = ws.Range[ws.Cells[1, 1], ws.Cells[lastRow, lastCol]];
                         // The filter is applied on field 1 with no criteria, which adds dropdowns
                         // without hiding any rows.
                         rf.AutoFilter(1, Type.Missing, Excel.XlAutoFilterOperator.xlAnd, Type.Missing, Type.Missing);
@@ -237,7 +237,7 @@ namespace cyrovo.Services
                     {
                         try
                         {
-                            var r1 = (Excel.Range)ws.Range[ws.Cells[1, 1], ws.Cells[1, lastCol]];
+                            var r1 = ws.Range[ws.Cells[1, 1], ws.Cells[1, lastCol]];
                             r1.AutoFilter(1, Type.Missing, Excel.XlAutoFilterOperator.xlAnd, Type.Missing, Type.Missing);
                         }
                         catch { }
@@ -259,21 +259,21 @@ namespace cyrovo.Services
                         // Column B (DS) - Text
                         try
                         {
-                            ((Excel.Range)ws.Range[ws.Cells[2, 2], ws.Cells[lastData, 2]]).NumberFormat = "@";
+                            ws.Range[ws.Cells[2, 2], ws.Cells[lastData, 2]].NumberFormat = "@";
                         }
                         catch { }
 
                         // Column D (Ngày) - dd/mm/yyyy
                         try
                         {
-                            ((Excel.Range)ws.Range[ws.Cells[2, 4], ws.Cells[lastData, 4]]).NumberFormat = "dd/mm/yyyy";
+                            ws.Range[ws.Cells[2, 4], ws.Cells[lastData, 4]].NumberFormat = "dd/mm/yyyy";
                         }
                         catch { }
 
                         // Columns F-I - hh:mm
                         try
                         {
-                            ((Excel.Range)ws.Range[ws.Cells[2, 6], ws.Cells[lastData, 9]]).NumberFormat = "hh:mm";
+                            ws.Range[ws.Cells[2, 6], ws.Cells[lastData, 9]].NumberFormat = "hh:mm";
                         }
                         catch { }
                     }
@@ -281,12 +281,12 @@ namespace cyrovo.Services
                     // Column D - Center
                     try
                     {
-                        ((Excel.Range)ws.Range[ws.Cells[2, 4], ws.Cells[lastData, 4]]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                        ws.Range[ws.Cells[2, 4], ws.Cells[lastData, 4]].HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
                     }
                     catch { }
 
                     // 10) AutoFit columns
-                    try { ((Excel.Range)ws.Range[ws.Cells[1, 1], ws.Cells[1, 10]]).EntireColumn.AutoFit(); } catch { }
+                    try { ws.Range[ws.Cells[1, 1], ws.Cells[1, 10]].EntireColumn.AutoFit(); } catch { }
 
                     // Căn giữa cột A
                     try { ws.Columns[1, Type.Missing].HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter; } catch { }
@@ -299,7 +299,7 @@ namespace cyrovo.Services
                     {
                         // This range starts at row 1, so the header cells of E..I are centered
                         // too.
-                        var rE = (Excel.Range)ws.Range[ws.Cells[1, 5], ws.Cells[lastData, 9]];
+                        var rE = ws.Range[ws.Cells[1, 5], ws.Cells[lastData, 9]];
                         rE.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
                     }
                     catch { }
@@ -336,10 +336,10 @@ namespace cyrovo.Services
                 if (!ws.ProtectContents && !ws.ProtectDrawingObjects && !ws.ProtectScenarios)
                     return false;
 
-                bool ap = GetProtFlag(ws, "AllowFormattingCells");
-                bool ar = GetProtFlag(ws, "AllowFormattingRows");
-                bool ac = GetProtFlag(ws, "AllowFormattingColumns");
-                return !(ap || ar || ac);
+                bool allowCells = GetProtFlag(ws, "AllowFormattingCells");
+                bool allowRows = GetProtFlag(ws, "AllowFormattingRows");
+                bool allowCols = GetProtFlag(ws, "AllowFormattingColumns");
+                return !(allowCells || allowRows || allowCols);
             }
             catch
             {
@@ -359,11 +359,7 @@ namespace cyrovo.Services
                 // The flag is read late-bound, which reaches the COM object's IDispatch too, and
                 // comes back false when the property is missing, null or not a bool.
                 var v = prot.GetType().InvokeMember(flag, System.Reflection.BindingFlags.GetProperty, null, prot, null);
-                if (v is bool)
-                {
-                    bool b = (bool)v;
-                    return b;
-                }
+                if (v is bool b) return b;
                 return false;
             }
             catch

@@ -95,7 +95,7 @@ namespace cyrovo.Services
                 lastRow = sheetLastRow;
             }
 
-            if (firstRow <= 0 || lastRow <= 0 || firstCol <= 0 || lastCol <= 0 || lastCol <= 0) return;
+            if (firstRow <= 0 || lastRow <= 0 || firstCol <= 0 || lastCol <= 0) return;
             if (lastRow <= firstRow)
             {
                 // Nothing to stripe (single-row ranges)
@@ -128,7 +128,7 @@ namespace cyrovo.Services
                 // Xóa định dạng cũ trước khi tạo màu mới
                 try
                 {
-                    var mainRange = (Excel.Range)ws.Range[ws.Cells[bodyFirstRow, firstCol], ws.Cells[bodyLastRow, lastCol]];
+                    var mainRange = ws.Range[ws.Cells[bodyFirstRow, firstCol], ws.Cells[bodyLastRow, lastCol]];
                     RemoveExistingZebraCf(mainRange);
                 }
                 catch { }
@@ -192,8 +192,7 @@ namespace cyrovo.Services
                 var allowRows = GetProp(ws, "Protection", "AllowFormattingRows") as bool?;
                 var allowCols = GetProp(ws, "Protection", "AllowFormattingColumns") as bool?;
                 // Treat null as false to be conservative in locked sheets
-                bool locked = !((allowCells ?? false) || (allowRows ?? false) || (allowCols ?? false));
-                return locked;
+                return !((allowCells ?? false) || (allowRows ?? false) || (allowCols ?? false));
             }
             catch { return false; }
         }
