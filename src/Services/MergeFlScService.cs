@@ -85,7 +85,7 @@ namespace cyrovo.Services
                 // A numeric value in column E that matches one of these values, whether int or a
                 // double truncated toward zero, marks the row as excluded. For example, 2007.9
                 // truncates to 2007 and is skipped.
-                int[] excel = { 2000, 2007, 2015, 2023, 2029, 2036, 2042 };
+                int[] excludedCodes = { 2000, 2007, 2015, 2023, 2029, 2036, 2042 };
 
                 int startRow = 9;
 
@@ -132,11 +132,11 @@ namespace cyrovo.Services
                         {
                             shouldSkip = true;
                         }
-                        else if (cellValue is int vi && excel.Contains(vi))
+                        else if (cellValue is int vi && excludedCodes.Contains(vi))
                         {
                             shouldSkip = true;
                         }
-                        else if (cellValue is double vd && excel.Contains((int)vd))
+                        else if (cellValue is double vd && excludedCodes.Contains((int)vd))
                         {
                             shouldSkip = true;
                         }
