@@ -43,8 +43,7 @@ namespace cyrovo.Forms
             this.Opacity = 0;
 
             // Colors based on type
-            var backgroundColor = GetBackgroundColor(type);
-            this.BackColor = backgroundColor;
+            this.BackColor = GetBackgroundColor(type);
 
             // Calculate bottom right position
             var screenBounds = Screen.PrimaryScreen.WorkingArea;

@@ -166,7 +166,7 @@ namespace cyrovo.Helpers
                     {
                         // Returns the value as text; a property with a null value yields null, the
                         // same as a missing property.
-                        return (string)p.Value?.ToString();
+                        return p.Value?.ToString();
                     }
                 }
             }
@@ -399,8 +399,6 @@ namespace cyrovo.Helpers
             {
                 int value = groups[i];
                 int scaleIndex = total - i - 1;
-                // This flag is never read below.
-                bool isMostSignificant = (i == total - 1);
                 // Zero groups are skipped entirely, so 1,000,000 reads "một triệu" with no "không
                 // trăm nghìn" filler.
                 if (value == 0) continue;

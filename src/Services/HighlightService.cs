@@ -152,10 +152,10 @@ namespace cyrovo.Services
                 // Đảm bảo luôn đi từ cột A
                 if (firstCol > 1)
                     firstCol = 1;
-                Range xRange = null;
+                Range rowRange = null;
                 try
                 {
-                    xRange = worksheet.Range[worksheet.Cells[target.Row, firstCol], worksheet.Cells[target.Row, lastCol]];
+                    rowRange = worksheet.Range[worksheet.Cells[target.Row, firstCol], worksheet.Cells[target.Row, lastCol]];
                 }
                 catch (COMException)
                 {
@@ -171,7 +171,7 @@ namespace cyrovo.Services
                     try
                     {
                         string oldAddress = oldRow.Address[true, true, XlReferenceStyle.xlA1, true];
-                        string newAddress = xRange.Address[true, true, XlReferenceStyle.xlA1, true];
+                        string newAddress = rowRange.Address[true, true, XlReferenceStyle.xlA1, true];
                         // Comparing external addresses (workbook and sheet included) means moving
                         // within the same row on the same sheet does nothing, while the same row
                         // number on another sheet is treated as a new row.
@@ -192,12 +192,12 @@ namespace cyrovo.Services
                     RestoreOldRowBackgroundInternal(false);
 
                 // Save background of new row
-                SaveRowBackground(xRange);
+                SaveRowBackground(rowRange);
 
                 // Apply highlight
                 try
                 {
-                    xRange.Interior.Color = ColorTranslator.ToOle(highlightColor);
+                    rowRange.Interior.Color = ColorTranslator.ToOle(highlightColor);
                 }
                 catch (COMException)
                 {
@@ -207,7 +207,7 @@ namespace cyrovo.Services
                 }
 
                 // Lưu dòng mới là dòng cũ cho lần sau
-                oldRow = xRange;
+                oldRow = rowRange;
             }
         }
 
@@ -355,7 +355,7 @@ namespace cyrovo.Services
             try
             {
                 // Access a simple property to check if range object is still valid
-                string test = rng.Address[false, false];
+                _ = rng.Address[false, false];
                 return true;
             }
             catch (COMException)
