@@ -398,13 +398,13 @@ namespace cyrovo
             {
                 // The fully qualified name is tried first and then the partial name. throwOnError
                 // false makes a missing assembly give null rather than an exception.
-                var ctrlType = Type.GetType("System.Deployment.Application.ApplicationDeployment, System.Deployment, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", throwOnError: false)
+                var deploymentType = Type.GetType("System.Deployment.Application.ApplicationDeployment, System.Deployment, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", throwOnError: false)
                                ?? Type.GetType("System.Deployment.Application.ApplicationDeployment, System.Deployment", throwOnError: false);
 
-                if (ctrlType == null)
+                if (deploymentType == null)
                     return null;
 
-                var isNetworkDeployedProp = ctrlType.GetProperty("IsNetworkDeployed", BindingFlags.Public | BindingFlags.Static);
+                var isNetworkDeployedProp = deploymentType.GetProperty("IsNetworkDeployed", BindingFlags.Public | BindingFlags.Static);
                 if (isNetworkDeployedProp == null)
                     return null;
 
@@ -423,7 +423,7 @@ namespace cyrovo
                 if (!isNetworkDeployed)
                     return null;
 
-                var currentDeploymentProp = ctrlType.GetProperty("CurrentDeployment", BindingFlags.Public | BindingFlags.Static);
+                var currentDeploymentProp = deploymentType.GetProperty("CurrentDeployment", BindingFlags.Public | BindingFlags.Static);
                 if (currentDeploymentProp == null)
                     return null;
 

@@ -205,19 +205,19 @@ namespace cyrovo.Services
 
             // The newer certificate wins, so one re-created in CurrentUser beside an older
             // LocalMachine one is used.
-            var cert2 = FindCertificateBySubject(StoreLocation.LocalMachine);
+            var found = FindCertificateBySubject(StoreLocation.LocalMachine);
             var userCert = FindCertificateBySubject(StoreLocation.CurrentUser);
-            if (cert2 == null || (userCert != null && userCert.NotBefore > cert2.NotBefore))
+            if (found == null || (userCert != null && userCert.NotBefore > found.NotBefore))
             {
-                cert2 = userCert;
+                found = userCert;
             }
 
-            if (cert2 != null)
+            if (found != null)
             {
-                _cachedThumbprint = cert2.Thumbprint;
+                _cachedThumbprint = found.Thumbprint;
             }
 
-            return cert2;
+            return found;
         }
 
         private X509Certificate2 FindCertificateBySubject(StoreLocation location)

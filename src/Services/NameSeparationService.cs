@@ -364,7 +364,7 @@ namespace cyrovo.Services
             {
                 // Row 1 cells are used only as a handle. EntireColumn covers both new columns for
                 // AutoFit.
-                Microsoft.Office.Interop.Excel.Range firstDataCell = worksheet.Range[worksheet.Cells[1, selectedColumn + 1], 
+                Microsoft.Office.Interop.Excel.Range newColumnsHandle = worksheet.Range[worksheet.Cells[1, selectedColumn + 1], 
                                                                                    worksheet.Cells[1, selectedColumn + 2]];
 
                 // Copy formatting từ cột được chọn sang các cột mới
@@ -387,7 +387,7 @@ namespace cyrovo.Services
                 try
                 {
                     // A failed AutoFit is ignored so it cannot undo the completed data write.
-                    firstDataCell.EntireColumn.AutoFit();
+                    newColumnsHandle.EntireColumn.AutoFit();
                 }
                 catch { }
 
